@@ -577,14 +577,14 @@ namespace WindowsFormsApplication1
                 String driveurl = getDriveWebUrl(siteid, driveid, token);
                 String relativePath = json.webUrl.Replace(driveurl, "");
                 relativePath = relativePath.Replace("//", "/");
-                // Assumes webUrl starts with the drive URL plus at least one more character. An
-                // empty remainder makes Substring(1, -1) throw.
-                relativePath = relativePath.Substring(1, relativePath.Length - 1);
+                // The drive root's webUrl is the drive's own, so its remainder is empty: the root
+                // gets serverRelativeURL "" and folderPath "\".
+                relativePath = relativePath.Length > 0 ? relativePath.Substring(1, relativePath.Length - 1) : "";
                 json.serverRelativeURL = relativePath;
                 json.isFile = false;
                 // For "A/b.txt", the folderPath becomes "\A". For an item directly under the drive
                 // root, GetDirectoryName returns "", so folderPath is just "\".
-                json.folderPath = "\\"+replaceCharacters(Path.GetDirectoryName(json.serverRelativeURL));
+                json.folderPath = "\\"+(relativePath == "" ? "" : replaceCharacters(Path.GetDirectoryName(json.serverRelativeURL)));
                 json.contentType = "FOLDER";
                 //Get Checkout files
                 if(singleNode)
@@ -1261,7 +1261,6 @@ namespace WindowsFormsApplication1
 
                         var request = new RestRequest(path, Method.PATCH);
                         request = SharePointContextUser.AddHeaderValus(request, token);
-                        request.AddBody(json);
                         Logger.WriteStringLog("Request:" + path + request.Method + " ");
                         request.AddParameter("application/json",json, ParameterType.RequestBody);
 
@@ -1348,10 +1347,13 @@ namespace WindowsFormsApplication1
                 {
 
                     QueueItem item = allchildren.Pop();
-                    // The first pop of a folder fetches its children. A later pop (visited or
-                    // writeEnd set) only closes an XML element.
+                    // The first pop of a folder starts its XML element and fetches its children.
+                    // A later pop (visited or writeEnd set) only closes that element.
                     if (!item.visited && !item.writeEnd)
                     {
+                        xmlWriter.WriteStartElement("folder");
+                        xmlWriter.WriteAttributeString("name", item.name);
+                        xmlWriter.WriteAttributeString("id", item.id);
                         String resource = string.Format(Globals.SHAREPOINTSITEAPIDRIVESROOTITEM, siteid, item.id, driveid);
                         var request = new RestRequest(resource, Method.GET);
                         request = SharePointContextUser.AddHeaderValus(request, token);
@@ -1388,8 +1390,7 @@ namespace WindowsFormsApplication1
                     else
                     {
                        
-                       // Closes one element per folder marker. The start elements for these must
-                       // be written elsewhere for the document to stay balanced.
+                       // Closes the element that the folder's first pop started.
                        xmlWriter.WriteEndElement();
                         
                     }
