@@ -81,7 +81,7 @@ namespace SharePointStandIn
             {
                 HttpListenerContext context;
                 try { context = listener.GetContext(); } catch (Exception) { return; }
-                try { lock (items) Handle(context); }
+                try { Handle(context); }
                 catch (Exception e) { Send(context.Response, 500, Error("generalException", e.Message)); }
             }
         }
@@ -156,7 +156,7 @@ namespace SharePointStandIn
                 return;
             }
             var result = path.StartsWith("/upload/") ? Chunk(path.Substring(8), request.Headers["Content-Range"], body, token)
-                : path.Contains("/_api/") ? CheckedOutBy(HttpUtility.UrlDecode(path))
+                : path.Contains("/_api/") ? CheckedOutBy(Uri.UnescapeDataString(path))
                 : path.StartsWith("/v1.0/") ? Graph(request.HttpMethod, path.Substring(5), query, body, token)
                 : NotFound();
             Send(context.Response, result.Key, result.Value);

@@ -32,6 +32,9 @@ public class DriveTests : StandInTests
         Assert.Equal("Up/a.txt", (string)inside["serverRelativeURL"]);
         Assert.Equal("\\Up", (string)inside["folderPath"]);
         Assert.False((bool)inside["isCheckedOut"]);
+        var driveRoot = SharePointOperstions.GetRootDetail(driveid, siteid, token);
+        Assert.Equal((string)up["parentReference"]["id"], driveRoot.id);
+        Assert.Equal("FOLDER", driveRoot.contentType);
     }
 
     [Fact]

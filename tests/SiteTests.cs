@@ -16,7 +16,7 @@ public class SiteTests : StandInTests
     [Fact]
     public void GetSiteDetailReturnsTheSiteAndTheSignedInUser()
     {
-        var site = SharePointOperstions.getSiteDetail(token, standIn.SiteUrl + "/");
+        var site = SharePointOperstions.getSiteDetail(token, standIn.SiteUrl);
         Assert.Equal(siteid, site.id);
         Assert.Equal(standIn.SiteUrl, site.webUrl);
         Assert.Equal("adele@example.com", site.userdetails.email);
