@@ -22,8 +22,9 @@ namespace WindowsFormsApplication1
         public static string SHAREPOINTSITEAPIDRIVESROOTITEM = "/sites/{0}/drives/{2}/items/{1}/children";
         public static string SHAREPOINTSITEAPIDRIVESROOTDETAIL = "/sites/{0}/drives/{1}/root";
         public static string isCheckOutURL = "/sites/{0}/drives/{2}/items/{1}";
-        public static string CreateFolderRoot = "/sites/{0}/drives/{1}/root/children";
-        public static string CreateFolder = "/sites/{0}/drives/{2}/items/{1}/children";
+        // A folder is created by a POST to the children of its parent.
+        public static string CreateFolderRoot = SHAREPOINTSITEAPIDRIVESROOTCHILDREN;
+        public static string CreateFolder = SHAREPOINTSITEAPIDRIVESROOTITEM;
         public static string GetItem = "/sites/{0}/drives/{2}/root:{1}";
 
         // The XML file that getDriveChildren writes the drive's folder tree to.

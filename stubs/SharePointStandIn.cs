@@ -176,7 +176,7 @@ namespace SharePointStandIn
         KeyValuePair<int, JToken> CheckedOutBy(string path)
         {
             var match = Regex.Match(path, @"GetFileByServerRelativeUrl\('(.*)'\)/CheckedOutByUser/LoginName$");
-            string library = new Uri(SiteUrl).AbsolutePath + "/Shared Documents/";
+            string library = Uri.UnescapeDataString(new Uri(DriveUrl).AbsolutePath) + "/";
             Item item = match.Success && match.Groups[1].Value.StartsWith(library) ? Find(match.Groups[1].Value.Substring(library.Length)) : null;
             if (item == null || !item.CheckedOut)
                 return Reply(404, Error("-2147024894, System.IO.FileNotFoundException", "The file is not checked out."));
@@ -412,7 +412,12 @@ namespace SharePointStandIn
 
         JObject ListItem(Item item)
         {
-            return new JObject { ["id"] = item.ListItemId.ToString(), ["webUrl"] = Json(item, "")["webUrl"], ["fields"] = item.Fields };
+            return new JObject { ["id"] = item.ListItemId.ToString(), ["webUrl"] = WebUrl(item), ["fields"] = item.Fields };
+        }
+
+        string WebUrl(Item item)
+        {
+            return DriveUrl + string.Concat(PathOf(item).Split('/').Skip(1).Select(n => "/" + Uri.EscapeDataString(n)));
         }
 
         JObject Json(Item item, string token)
@@ -421,7 +426,7 @@ namespace SharePointStandIn
             {
                 ["id"] = item.Id,
                 ["name"] = item.Name,
-                ["webUrl"] = DriveUrl + string.Concat(PathOf(item).Split('/').Skip(1).Select(n => "/" + Uri.EscapeDataString(n))),
+                ["webUrl"] = WebUrl(item),
                 ["size"] = item.Content.Length,
                 ["lastModifiedBy"] = new JObject { ["user"] = user },
             };
