@@ -196,9 +196,9 @@ namespace WindowsFormsApplication1
                 var response = SharePointContextUser.Login(token).Execute(request);
                 Logger.WriteStringLog("response:" + response.Content);
 
-                // Any response body that contains the text "error" is treated as an invalid site,
-                // and "" is returned so the caller skips the site lookup.
-                if (response.Content.Contains("error"))
+                // A response whose body is an error object is treated as an invalid site, and ""
+                // is returned so the caller skips the site lookup.
+                if (JObject.Parse(response.Content)["error"] != null)
                 {
                     Logger.WriteStringLog("response:Invalid site");
                     return "";
@@ -871,7 +871,7 @@ namespace WindowsFormsApplication1
                 Logger.ErrorRoutine(e);
                 Console.Out.WriteLine(e.Message);
             }
-            return null;
+            return allchildren;
         }
         public static WindowsFormsApplication1.Beans.Publication checkIfFileIsCheckedOut(string itemid,string siteid, string token,string driveid)
         {
@@ -1256,7 +1256,7 @@ namespace WindowsFormsApplication1
                     {
                     string documentListId=getDocumentListId(token, siteid);
 
-                      string json = "{\"fmDependents\": \"" + data + "\"}";
+                      string json = "{\"fmDependents\": " + JsonConvert.ToString(data) + "}";
                         var path = string.Format("/sites/{0}/lists/{1}/items/{2}/fields",siteid,documentListId,id);
 
                         var request = new RestRequest(path, Method.PATCH);
@@ -1635,9 +1635,9 @@ namespace WindowsFormsApplication1
         {
 
                 WindowsFormsApplication1.Beans.Child item = GetItemId(driveid,pathToUpload,siteid,token);
-                // A not-found lookup returns an item whose isFile is false, so the folder chain is
-                // created. This also happens when the folder already exists.
-                if(!item.isFile)
+                // A not-found lookup returns an item without a name, and only then is the folder
+                // chain created.
+                if(item.name == null)
                 {
                     WindowsFormsApplication1.Beans.Child item2 = addAnewFolder(driveid, siteid, pathToUpload, token);
                     item = item2;
@@ -1875,9 +1875,9 @@ namespace WindowsFormsApplication1
                     var request = new RestRequest(resource, Method.POST);
                         request = SharePointContextUser.AddHeaderValus(request, token);
                         Logger.WriteStringLog("Request:" + resource + request.Method + " ");
-                        // The comment is placed into the JSON as-is, so any quote in it changes
-                        // the body.
-                        String data = "{ \"comment\": \"" + comment + "\"}";
+                        // The comment is written as an escaped JSON string, so quotes and
+                        // backslashes in it stay part of the comment.
+                        String data = "{ \"comment\": " + JsonConvert.ToString(comment) + "}";
 
 
                         request.AddParameter("application/json", data, ParameterType.RequestBody);
@@ -2042,9 +2042,9 @@ namespace WindowsFormsApplication1
                         index--;
                         Dictionary<string, object> body=bulkresponseMain.responses[i].body;
                         // The body "value" is the version array as a JSON string. An empty result
-                        // serialises as "[]" and gets an empty Versions object instead of a parsed
-                        // list.
-                        string valued = body["value"].ToString();
+                        // serialises as "[]", and an error body (a folder's) has no "value": both
+                        // get an empty Versions object instead of a parsed list.
+                        string valued = body != null && body.ContainsKey("value") ? body["value"].ToString() : "";
                                 if (!string.IsNullOrEmpty(valued) && valued != "[]")
                                 {
                             List<WindowsFormsApplication1.Beans.Version> valueList = Newtonsoft.Json.JsonConvert.DeserializeObject< List<WindowsFormsApplication1.Beans.Version>>(valued);
@@ -2075,7 +2075,7 @@ namespace WindowsFormsApplication1
                     Logger.ErrorRoutine(e);
                     Console.Out.WriteLine(e.Message);
                 }
-                return null;
+                return allchildren;
             }
 
         public static WindowsFormsApplication1.Beans.Versions getVersionHistory(string driveid, string siteid, string path, string token)

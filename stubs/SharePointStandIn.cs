@@ -308,6 +308,9 @@ namespace SharePointStandIn
                     AddVersion(item);
                     return Reply(204, null);
                 case "GET versions":
+                    // Only files keep versions: a folder's answer is an error with no value.
+                    if (item.IsFolder)
+                        return Reply(400, Error("invalidRequest", "A folder has no versions."));
                     return Reply(200, new JObject { ["value"] = new JArray(item.Versions.Select(v => new JObject { ["id"] = v.Key, ["size"] = v.Value.Length, ["lastModifiedBy"] = new JObject { ["user"] = user } })) });
                 case "POST versions":
                     var version = item.Versions.FirstOrDefault(v => rest.Count == 3 && v.Key == rest[1] && rest[2] == "restoreVersion");

@@ -43,9 +43,10 @@ public class DriveTests : StandInTests
         Upload("/A", "a.txt");
         Upload("/A/C", "c.txt");
         Upload("/B", "b.txt");
+        Upload("/D", "d.txt");
         SharePointOperstions.getDriveChildren(driveid, siteid, token);
         var xml = XDocument.Load(Globals.filename);
-        Assert.Equal(new[] { "A", "C", "B" }.OrderBy(n => n), xml.Descendants("folder").Select(f => (string)f.Attribute("name")).OrderBy(n => n));
+        Assert.Equal(new[] { "A", "C", "B", "D" }.OrderBy(n => n), xml.Descendants("folder").Select(f => (string)f.Attribute("name")).OrderBy(n => n));
         Assert.Equal("A", (string)xml.Descendants("folder").Single(f => (string)f.Attribute("name") == "C").Parent.Attribute("name"));
         foreach (string path in new[] { "/A", "/A/C", "/B" })
             Assert.Equal(SharePointOperstions.getItem(path, siteid, token, driveid).id, SharePointOperstions.getFolderIdFromName(path.Split('/').Last()));
@@ -59,6 +60,7 @@ public class DriveTests : StandInTests
         Assert.Equal(folder.id, SharePointOperstions.getItem("/A/B", siteid, token, driveid).id);
         var again = SharePointOperstions.uploadFolder(local, "/A/B/C", driveid, siteid, token);
         Assert.Equal(again.id, SharePointOperstions.getItem("/A/B/C", siteid, token, driveid).id);
+        Assert.Equal(folder.parentReference.id, SharePointOperstions.uploadFolder(local, "/A", driveid, siteid, token).id);
         Assert.Single(JObject.Parse(SharePointOperstions.getRootChildren(driveid, siteid, token))["Value"]);
     }
 

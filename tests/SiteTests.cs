@@ -45,9 +45,9 @@ public class SiteTests : StandInTests
     public void FmDependentsIsSetAndReadBack()
     {
         Upload("/", "a.txt");
-        SharePointOperstions.updateListIemFMDependant(siteid, token, "b.txt;c.txt", "1");
+        SharePointOperstions.updateListIemFMDependant(siteid, token, "b.txt;\"c.txt\"", "1");
         var item = JObject.Parse(SharePointOperstions.getListIemFMDependant(siteid, token, "1"));
-        Assert.Equal("b.txt;c.txt", (string)item["fields"]["fmDependents"]);
+        Assert.Equal("b.txt;\"c.txt\"", (string)item["fields"]["fmDependents"]);
         Assert.Equal("a.txt", (string)item["fields"]["LinkFilenameNoMenu"]);
     }
 
