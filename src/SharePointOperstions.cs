@@ -115,9 +115,6 @@ namespace WindowsFormsApplication1
             {
 
                 Uri uri = new Uri(site);
-                string scheme = uri.Scheme;
-                string host = uri.DnsSafeHost;
-                int port = uri.Port;
                 string path = uri.LocalPath;
 
                 return path;
@@ -172,7 +169,6 @@ namespace WindowsFormsApplication1
                 Uri uri = new Uri(site);
                 string scheme = uri.Scheme;
                 string host = uri.DnsSafeHost;
-                int port = uri.Port;
                 string path = uri.LocalPath;
                 Logger.WriteStringLog("tokenSiteRoot:Complete Path "+path);
                 string baseUrl = scheme+"://"+host;
@@ -350,7 +346,6 @@ namespace WindowsFormsApplication1
                     // no nextLink.
                     if (response1 != null && response1.Content.Contains("odata.nextLink"))
                     {
-                        skipToken = null;
                         skipToken = readResponseforNextLink(response1.Content);
                         if (skipToken != null && skipToken != "")
                         {
@@ -1309,7 +1304,6 @@ namespace WindowsFormsApplication1
             userDetail.displayName = (string)dict["displayName"];
             userDetail.id = (string)dict["id"];
             userDetail.email = (string)dict["userPrincipalName"];
-            string result = Utils.ToJsonString(userDetail);
             return userDetail;
         
         }
