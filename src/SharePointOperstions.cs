@@ -1804,7 +1804,7 @@ namespace WindowsFormsApplication1
             }
     }
 
-            public static void downloadSimpleFileImpld(string url, string pathToDownload, string driveid, string siteid, string token, WindowsFormsApplication1.Beans.Child parentid)
+            public static void downloadSimpleFileImpld(string url, string pathToDownload, string driveid, string siteid, string token, WindowsFormsApplication1.Beans.Child item)
             {
                 // A file with a download URL is fetched from it. Otherwise the
                 // Utils.WriteTextAsync branch is used.
